@@ -15,7 +15,7 @@ using KNmApldeBD.ServiceReference;
 namespace AppServer
 {
     //servidor de aplicaciones de reemplazo, una instancia por sesion
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class ServidorAplicaciones : IKNmApldeWCF
     {
         //las tablas de cada proveedor
@@ -88,7 +88,7 @@ namespace AppServer
                     throw new FaultException("Proveedor desconocido: " + ProviderName);
             }
             List<object[]> filas = Filas(ProviderName);
-            object[] datos = (Count < 0 ? filas : filas.Take(Count)).ToArray();
+            object[] datos = (Count < 0 ? filas : filas.Take(Count)).ToArray<object>();
             RecsOut = datos.Length;
             return datos;
         }
@@ -96,7 +96,7 @@ namespace AppServer
         public object AS_DataRequest(string ProviderName, object[] Data)
         {
             Log("AS_DataRequest", ProviderName);
-            return Filas(ProviderName).Where(f => Data.Contains(f[0])).ToArray();
+            return Filas(ProviderName).Where(f => Data.Contains(f[0])).ToArray<object>();
         }
 
         public object AS_GetProviderNames()
@@ -200,7 +200,7 @@ namespace AppServer
                 pStError = "El servidor de reemplazo solo ejecuta SELECT * FROM <proveedor>";
                 return -1;
             }
-            pDataOUT = Filas(consulta.Groups[1].Value).ToArray();
+            pDataOUT = Filas(consulta.Groups[1].Value).ToArray<object>();
             pStError = "";
             return pDataOUT.Length;
         }
