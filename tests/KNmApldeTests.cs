@@ -245,19 +245,27 @@ namespace KNmApldeBD.Tests
             Assert.Equal("Falta la clave", Assert.Throws<COMException>(() => Registros("paises", -1, out recs, ref parametros)).Message);
         }
 
+        //metodo para crear otro cliente conectado y con sesion
+        KNmAplde Conectado()
+        {
+            object salida;
+            string error;
+            KNmAplde cliente = new KNmAplde();
+            cliente.Set_Appserver("localhost", puerto.ToString());
+            cliente.ProgramLogin(new object[] { "ana", "secreta" }, out salida, out error);
+            return cliente;
+        }
+
         [Fact]
         public void Calls_while_the_server_is_down_report_it()
         {
             Login();
+            KNmAplde fecha = Conectado();
+            KNmAplde login = Conectado();
+            host.Close();
+
             object salida;
             string error;
-            KNmAplde fecha = new KNmAplde();
-            fecha.Set_Appserver("localhost", puerto.ToString());
-            fecha.ProgramLogin(new object[] { "ana", "secreta" }, out salida, out error);
-            KNmAplde login = new KNmAplde();
-            login.Set_Appserver("localhost", puerto.ToString());
-            login.ProgramLogin(new object[] { "ana", "secreta" }, out salida, out error);
-            host.Close();
 
             Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => aplde.Generic(DBNull.Value, out salida)).Message);
             Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => fecha.BuscarFechaServidor()).Message);

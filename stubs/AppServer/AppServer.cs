@@ -19,7 +19,7 @@ namespace AppServer
     public class ServidorAplicaciones : IKNmApldeWCF
     {
         //las tablas de cada proveedor
-        public static readonly Dictionary<string, List<object[]>> Tablas = new Dictionary<string, List<object[]>>();
+        static readonly Dictionary<string, List<object[]>> Tablas = new Dictionary<string, List<object[]>>();
 
         //el ultimo comando de cada proveedor
         static readonly Dictionary<string, object> Parametros = new Dictionary<string, object>();
