@@ -79,17 +79,10 @@ namespace KNmApldeBD
                 else
                     return ldato;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-
-                ldato = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (ldato == null)
-                    return DBNull.Value;
-                else
-                    return ldato;
-
+                // The server may have applied the delta already, so it is not sent again.
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -637,17 +630,10 @@ namespace KNmApldeBD
 
                 return lista;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-
-                xpDataIN = (object[])(pDataIN);
-
-                int lista = com.EjecutarSQL(xpDataIN, out xpDataOUT, out pStError);
-
-                pDataOUT = xpDataOUT;
-
-                return lista;
+                // The server may have run the statement already, so it is not run again.
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -688,6 +674,10 @@ namespace KNmApldeBD
             g_valueA = valueA;
             g_valueB = valueB;
 
+            // The channel being replaced is released first.
+            if (com != null)
+                ((IClientChannel)com).Abort();
+
             ServiceWrapper<IKNmApldeWCF> serviceWrapper = new ServiceWrapper<IKNmApldeWCF>(valueA, valueB);
 
             com = serviceWrapper.Channel;
@@ -716,7 +706,16 @@ namespace KNmApldeBD
                 }
                 else
                 {
-                    channel.Close();
+                    try
+                    {
+                        channel.Close();
+                    }
+                    catch (Exception)
+                    {
+                        // A failed Close leaves the channel open, so it is aborted before the error goes on.
+                        channel.Abort();
+                        throw;
+                    }
                 }
             }
         }

@@ -1,9 +1,13 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Text;
+using System.Threading;
 
 using AppServer;
 using KNmApldeBD;
@@ -78,6 +82,48 @@ namespace KNmApldeBD.Tests
             return (object[])aplde.AS_GetRecords(proveedor, cantidad, out recs, 0, null, ref parametros, ref owner);
         }
 
+        //escritor de consola que demora en el servidor la primera linea de la operacion y cuenta sus lineas
+        class EscritorLento : TextWriter
+        {
+            readonly string operacion;
+            public int Llegadas;
+
+            public EscritorLento(string operacion)
+            {
+                this.operacion = operacion;
+            }
+
+            public override Encoding Encoding
+            {
+                get { return Encoding.UTF8; }
+            }
+
+            public override void WriteLine(string linea)
+            {
+                if (linea.StartsWith(operacion) && Interlocked.Increment(ref Llegadas) == 1)
+                    Thread.Sleep(2000);
+            }
+        }
+
+        //metodo para contar las veces que la operacion llega al servidor cuando la primera agota el tiempo de espera
+        int LlegadasTrasTiempoAgotado(string operacion, Action llamada)
+        {
+            IContextChannel canal = (IContextChannel)typeof(KNmAplde).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(aplde);
+            canal.OperationTimeout = TimeSpan.FromSeconds(1);
+            EscritorLento escritor = new EscritorLento(operacion);
+            TextWriter consola = Console.Out;
+            Console.SetOut(escritor);
+            try
+            {
+                Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(llamada).Message);
+            }
+            finally
+            {
+                Console.SetOut(consola);
+            }
+            return escritor.Llegadas;
+        }
+
         [Fact]
         public void ApplyUpdates_then_GetRecords_returns_the_rows()
         {
@@ -94,6 +140,8 @@ namespace KNmApldeBD.Tests
             parametros = new object[] { "a" };
             Assert.Single(Registros("clientes", 1, out recs, ref parametros));
             Assert.Equal(1, recs);
+
+            Assert.Equal(1, LlegadasTrasTiempoAgotado("AS_ApplyUpdates", () => Aplicar("clientes", new object[] { 3, "tres" })));
         }
 
         [Fact]
@@ -192,6 +240,8 @@ namespace KNmApldeBD.Tests
             Assert.Equal(2, aplde.EjecutarSQL(new object[] { "select * from sedes" }, out salida, out error));
             Assert.Equal(new object[] { 1, "uno" }, (object[])((object[])salida)[0]);
             Assert.Equal("", error);
+
+            Assert.Equal(1, LlegadasTrasTiempoAgotado("EjecutarSQL", () => aplde.EjecutarSQL(new object[] { "select * from sedes" }, out salida, out error)));
         }
 
         [Fact]
