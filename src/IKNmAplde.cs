@@ -13,7 +13,7 @@ namespace KNmApldeBD
      [Guid("D53F23F9-A487-4695-8906-496AAB3E9DD5")]
     public interface IKNmAplde
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 

@@ -31,8 +31,8 @@ namespace KNmApldeBD
         string g_Txterror;
 
         //las variables del servidor
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
 
         //mensaje de reconexion
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
@@ -655,7 +655,7 @@ namespace KNmApldeBD
         private void InicializaServer()
         {
 
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
@@ -668,17 +668,17 @@ namespace KNmApldeBD
         /// Must be called before any other member, since every call goes through com. The values
         /// are stored so that InicializaServer can rebuild the same channel.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
 
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
 
             // The channel being replaced is released first.
             if (com != null)
                 ((IClientChannel)com).Abort();
 
-            ServiceWrapper<IKNmApldeWCF> serviceWrapper = new ServiceWrapper<IKNmApldeWCF>(valueA, valueB);
+            ServiceWrapper<IKNmApldeWCF> serviceWrapper = new ServiceWrapper<IKNmApldeWCF>(pStServidor, pStPuerto);
 
             com = serviceWrapper.Channel;
         }

@@ -12,11 +12,11 @@ namespace KactusDiscovery
         //el canal del servicio
         public T Channel { get; private set; }
 
-        //metodo para crear el canal con el host (valueA) y el puerto tcp (valueB)
-        public ServiceWrapper(string valueA, string valueB)
+        //metodo para crear el canal con el servidor y el puerto tcp
+        public ServiceWrapper(string servidor, string puerto)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+                new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/" + typeof(T).Name));
 
             TiposConocidosBehavior.Aplicar(factory.Endpoint);
 
