@@ -95,7 +95,7 @@ namespace KNmApldeBD
         public object AS_GetRecords
             (string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
-            object[] Paramo;
+            object[] xParams;
             object ldato;
 
             if (CommandText == null)
@@ -108,20 +108,20 @@ namespace KNmApldeBD
 
            
             if (!(Params is System.DBNull) && (Params is object[]))
-                Paramo = (object[])Params;
+                xParams = (object[])Params;
             else
             {
-                Paramo = new object[1];
-                Paramo[0] = Params;
+                xParams = new object[1];
+                xParams[0] = Params;
             }
 
             try
             {
 
 
-                ldato= com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Paramo, ref OwnerData);
+                ldato= com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref xParams, ref OwnerData);
                 // After each call the caller's Params is overwritten with an empty string, so the
-                // values the service returns in Paramo are not passed back.
+                // values the service returns in xParams are not passed back.
                 Params = "";
                 return ldato;
 
@@ -137,7 +137,7 @@ namespace KNmApldeBD
 
 
 
-                ldato = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Paramo, ref OwnerData);
+                ldato = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref xParams, ref OwnerData);
                 Params = "";
                 return ldato;
             }
@@ -147,7 +147,7 @@ namespace KNmApldeBD
 
 
 
-                ldato= com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Paramo, ref OwnerData);
+                ldato= com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref xParams, ref OwnerData);
                 Params = "";
                 return ldato;
 
@@ -164,23 +164,23 @@ namespace KNmApldeBD
         //metodo para obtener mddatarequest
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] Datao;
+            object[] xData;
 
             // This cast runs before the try, so a value that is neither DBNull nor object[] raises
             // InvalidCastException directly instead of a COMException.
             if (!(Data is DBNull))
-                Datao = (object[])Data;
+                xData = (object[])Data;
             else
             {
-                Datao = new object[1];
-                Datao[0] = "";
+                xData = new object[1];
+                xData[0] = "";
 
             }
 
             try
             {
 
-                return com.AS_DataRequest(ProviderName, Datao);
+                return com.AS_DataRequest(ProviderName, xData);
 
             }
             catch (FaultException ex)
@@ -193,7 +193,7 @@ namespace KNmApldeBD
                 InicializaServer();
 
 
-                return com.AS_DataRequest(ProviderName, Datao);
+                return com.AS_DataRequest(ProviderName, xData);
             }
             catch (TimeoutException ex)
             {
@@ -360,11 +360,11 @@ namespace KNmApldeBD
 
                 xpDataIN = (object[])(p_data_in);
 
-                int lista = com.ProgramLogin(xpDataIN, out xpDataOUT, out p_txtError);
+                int resultado = com.ProgramLogin(xpDataIN, out xpDataOUT, out p_txtError);
 
                 p_data_out = xpDataOUT;
 
-                return lista;
+                return resultado;
             }
             catch (FaultException ex)
             {
@@ -418,11 +418,11 @@ namespace KNmApldeBD
 
                 object[] xpDataOUT;
 
-                int lista = com.Generic(xpDataIN, out xpDataOUT);
+                int resultado = com.Generic(xpDataIN, out xpDataOUT);
 
                 pDataOUT = xpDataOUT;
 
-                return lista;
+                return resultado;
             }
             catch (FaultException ex)
             {
@@ -543,9 +543,9 @@ namespace KNmApldeBD
 
                 object[] xpDataIN = (object[])(pDataIN);
 
-                int lista = com.GenerarRMT(xpDataIN);
+                int resultado = com.GenerarRMT(xpDataIN);
 
-                return lista;
+                return resultado;
             }
             catch (FaultException ex)
             {
@@ -605,11 +605,11 @@ namespace KNmApldeBD
             {
                 xpDataIN = (object[])(pDataIN);
 
-                int lista = com.EjecutarSQL(xpDataIN, out xpDataOUT, out pStError);
+                int resultado = com.EjecutarSQL(xpDataIN, out xpDataOUT, out pStError);
 
                 pDataOUT = xpDataOUT;
 
-                return lista;
+                return resultado;
             }
             catch (FaultException ex)
             {
@@ -624,11 +624,11 @@ namespace KNmApldeBD
 
                 xpDataIN = (object[])(pDataIN);
 
-                int lista = com.EjecutarSQL(xpDataIN, out xpDataOUT, out pStError);
+                int resultado = com.EjecutarSQL(xpDataIN, out xpDataOUT, out pStError);
 
                 pDataOUT = xpDataOUT;
 
-                return lista;
+                return resultado;
             }
             catch (TimeoutException ex)
             {
