@@ -348,7 +348,6 @@ namespace KNmApldeBD
         //metodo para logear los programas de kactus
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
-            object[] xpDataIN;
             object[] xpDataOUT;
 
             try
@@ -358,9 +357,7 @@ namespace KNmApldeBD
                 // login after a reconnect.
                 g_data_in = p_data_in;
 
-                xpDataIN = (object[])(p_data_in);
-
-                int resultado = com.ProgramLogin(xpDataIN, out xpDataOUT, out p_txtError);
+                int resultado = com.ProgramLogin((object[])p_data_in, out xpDataOUT, out p_txtError);
 
                 p_data_out = xpDataOUT;
 
@@ -507,10 +504,9 @@ namespace KNmApldeBD
             {
 
 
-                object[] lisprg = (object[])(pArrPrograma);
                 object[] xpDataOUT;
 
-                com.BuscarPathProgramaArreglo(lisprg, pStParams, pStTipUsua, pStCodUsua, out xpDataOUT);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out xpDataOUT);
 
 
                 pDataOUT = xpDataOUT;
@@ -541,11 +537,7 @@ namespace KNmApldeBD
             try
             {
 
-                object[] xpDataIN = (object[])(pDataIN);
-
-                int resultado = com.GenerarRMT(xpDataIN);
-
-                return resultado;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -572,9 +564,7 @@ namespace KNmApldeBD
             try
             {
 
-                object[] xpDataIN = (object[])(pDataIN);
-
-                 com.AsignaEmpresa(xpDataIN);
+                com.AsignaEmpresa((object[])pDataIN);
                 
             }
             catch (FaultException ex)
@@ -598,14 +588,11 @@ namespace KNmApldeBD
         //metodo para realizar un query
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            object[] xpDataIN;
             object[] xpDataOUT;
 
             try
             {
-                xpDataIN = (object[])(pDataIN);
-
-                int resultado = com.EjecutarSQL(xpDataIN, out xpDataOUT, out pStError);
+                int resultado = com.EjecutarSQL((object[])pDataIN, out xpDataOUT, out pStError);
 
                 pDataOUT = xpDataOUT;
 
@@ -618,13 +605,9 @@ namespace KNmApldeBD
             }
             catch (CommunicationException)
             {
-                // The retry reads the input again from pDataIN, because xpDataIN may not be
-                // assigned if the first cast failed.
                 InicializaServer();
 
-                xpDataIN = (object[])(pDataIN);
-
-                int resultado = com.EjecutarSQL(xpDataIN, out xpDataOUT, out pStError);
+                int resultado = com.EjecutarSQL((object[])pDataIN, out xpDataOUT, out pStError);
 
                 pDataOUT = xpDataOUT;
 
